@@ -1,0 +1,16 @@
+using UiPath.DataService.Core.Models;
+
+namespace UiPath.Studio.Entities.Models
+{
+    public static class EntityExtensions
+    {
+        /// <summary>
+        /// Null parts become empty strings, so a null entity gives "  " (two spaces).
+        /// </summary>
+        public static string GetSearchableText(this Entity entity)
+        {
+            string[] searchableText = { entity?.Name ?? string.Empty, entity?.DisplayName ?? string.Empty, entity?.Description ?? string.Empty };
+            return string.Join(" ", searchableText);
+        }
+    }
+}
