@@ -15,6 +15,7 @@ namespace UiPath.Studio.Entities
     {
         public static void Register(IServiceLocator serviceLocator)
         {
+            serviceLocator.RegisterType<IExtendedFileSystemWrapper, ExtendedFileSystemWrapper>();
             // One EntitiesSerializer type backs the serializer, local service and loader
             // interfaces.
             serviceLocator.RegisterType<IEntitiesSerializer, ILocalEntitiesService, ILocalEntitiesLoader, EntitiesSerializer>();

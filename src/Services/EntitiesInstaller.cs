@@ -77,9 +77,6 @@ namespace UiPath.Studio.Entities.Services
                 Cleanup(installParams.Project, oldUniqueReference);
             }
 
-            // NewEntityInstalled is also raised inside the private InstallAsync, so a successful
-            // install raises it twice.
-            await AsyncEventInvoker.SafeInvokeAsync(NewEntityInstalled, this, installParams);
             return true;
         }
 
