@@ -110,40 +110,34 @@ namespace Entities.Tests
         public async Task Repair_rebuilds_a_missing_assembly(string command)
         {
             using var project = await new TestProject().OpenAsync();
-            await project.InstallAsync();
-            var folder = project.AssemblyFolders.Single();
-            Directory.Delete(folder, true);
+            var dll = await project.InstallWithoutAssemblyAsync();
 
             var output = await project.RunAsync(command);
 
             Assert.Equal(1, TestProject.Count(output, "event: installed Shop"));
             Assert.Contains("project reloaded", output);
-            Assert.True(File.Exists(Path.Combine(folder, "DataService.Shop.dll")));
+            Assert.True(File.Exists(dll));
         }
 
         [Fact]
         public async Task Opening_a_project_restores_a_missing_assembly()
         {
             using var project = await new TestProject().OpenAsync();
-            await project.InstallAsync();
-            var folder = project.AssemblyFolders.Single();
-            Directory.Delete(folder, true);
+            var dll = await project.InstallWithoutAssemblyAsync();
 
             await project.OpenAsync();
 
-            Assert.True(File.Exists(Path.Combine(folder, "DataService.Shop.dll")));
+            Assert.True(File.Exists(dll));
         }
 
         [Fact]
         public async Task Compile_builds_only_the_stores_that_lack_an_assembly()
         {
             using var project = await new TestProject().OpenAsync();
-            await project.InstallAsync();
-            var folder = project.AssemblyFolders.Single();
-            Directory.Delete(folder, true);
+            var dll = await project.InstallWithoutAssemblyAsync();
 
             Assert.Contains("compile Shop", await project.RunAsync("compile"));
-            Assert.True(File.Exists(Path.Combine(folder, "DataService.Shop.dll")));
+            Assert.True(File.Exists(dll));
             Assert.DoesNotContain("compile Shop", await project.RunAsync("compile"));
         }
 

@@ -74,14 +74,12 @@ namespace Entities.Tests
         public async Task A_cancelled_compile_saves_no_assembly()
         {
             using var project = await new TestProject().OpenAsync();
-            await project.InstallAsync();
-            var folder = project.AssemblyFolders.Single();
-            Directory.Delete(folder, true);
+            var dll = await project.InstallWithoutAssemblyAsync();
             var locator = project.Host.Locator;
             var installParams = (await locator.Resolve<IEntitiesRestoreService>().FixProjectEntitiesAsync(project.Host.Project)).Single();
 
             Assert.False(await locator.Resolve<IEntitiesInstallerProjectService>().InstallAsync(installParams, new CancellationToken(true)));
-            Assert.False(File.Exists(Path.Combine(folder, "DataService.Shop.dll")));
+            Assert.False(File.Exists(dll));
         }
 
         [Fact]

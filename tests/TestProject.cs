@@ -65,6 +65,17 @@ namespace Entities.Tests
             return RunAsync($"install {EntitiesFile} {entitiesNamespace} {entities}");
         }
 
+        /// <summary>
+        /// Installs, then deletes the assembly folder; returns the path the DLL had.
+        /// </summary>
+        public async Task<string> InstallWithoutAssemblyAsync()
+        {
+            await InstallAsync();
+            var folder = AssemblyFolders.Single();
+            Directory.Delete(folder, true);
+            return Path.Combine(folder, "DataService.Shop.dll");
+        }
+
         public static int Count(string text, string part)
         {
             return text.Split(part).Length - 1;
