@@ -29,6 +29,11 @@ namespace UiPath.DataService.Core.Services
             ["NVARCHAR"] = "string",
         };
 
+        /// <summary>
+        /// The running framework's assemblies and the contract assembly, read once.
+        /// </summary>
+        private static readonly MetadataReference[] References = GetReferences().ToArray();
+
         private readonly IEntitiesCompilerLogger _logger;
 
         public EntitiesCompiler(IEntitiesCompilerLogger logger)
@@ -53,7 +58,7 @@ namespace UiPath.DataService.Core.Services
             var compilation = CSharpCompilation.Create(
                 assemblyName,
                 new[] { CSharpSyntaxTree.ParseText(GenerateCode(compilerParams.Namespace, entities)) },
-                GetReferences(),
+                References,
                 new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
 
             using (var stream = new MemoryStream())
