@@ -116,7 +116,7 @@ namespace Example
                     }
                     break;
                 case "status":
-                    await StatusAsync(serializer, args.ElementAtOrDefault(1));
+                    await StatusAsync(serializer, serviceDocument, args.ElementAtOrDefault(1));
                     break;
                 case "publish":
                     foreach (var store in Project.EntitiesStores.ToList())
@@ -137,7 +137,7 @@ namespace Example
             }
         }
 
-        private async Task StatusAsync(IEntitiesSerializer serializer, string entitiesFile)
+        private async Task StatusAsync(IEntitiesSerializer serializer, string serviceDocument, string entitiesFile)
         {
             var loader = Locator.Resolve<ILocalEntitiesLoader>();
             if (Project.EntitiesStores.Count == 0)
@@ -158,7 +158,7 @@ namespace Example
                 }
             }
 
-            _output.WriteLine($"matching service document: {Locator.Resolve<IEntitiesInstaller>().GetMatchingServiceDocument(Project)}");
+            _output.WriteLine($"matching service document: {serviceDocument}");
             foreach (var path in Locator.Resolve<ILocalEntitiesService>().GetAssemblies(Project))
             {
                 _output.WriteLine($"assembly path: {path}");
