@@ -192,6 +192,8 @@ namespace Entities.Tests
             Assert.Contains($"assembly path: {Path.Combine(tempFolder, "DataService.Remote.dll")}", await project.RunAsync("status"));
             Assert.True(Directory.Exists(tempFolder));
 
+            // The shared serializer last served a local project.
+            project.Host.Locator.Resolve<IEntitiesSerializer>().DeleteInstallation(new Stubs.Project(Path.Combine(project.Folder, "local")), "other");
             await project.RunAsync("cleanup");
             for (var i = 0; i < 50 && Directory.Exists(tempFolder); i++)
             {
@@ -221,6 +223,12 @@ namespace Entities.Tests
             Assert.DoesNotContain("event: installed", output);
             Assert.True(File.Exists(dll));
             Assert.False(File.Exists(folder + ".dll"));
+
+            // A copy that fails for another reason keeps the only assembly.
+            File.Move(dll, folder + ".dll");
+            Directory.CreateDirectory(dll);
+            await project.RunAsync("status");
+            Assert.True(File.Exists(folder + ".dll"));
         }
     }
 }

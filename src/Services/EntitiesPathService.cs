@@ -63,12 +63,16 @@ namespace UiPath.Studio.Entities.Services
             try
             {
                 // Copy does not overwrite. If a new assembly is already there the copy throws and
-                // is traced, and the old file is deleted anyway.
+                // is traced, and the old file is deleted anyway; any other failure keeps it.
                 _fileSystem.File.Copy(oldAssemblyPath, assemblyPath, false);
             }
             catch (Exception ex)
             {
                 ex.Trace();
+                if (!_fileSystem.File.Exists(assemblyPath))
+                {
+                    return;
+                }
             }
 
             // Delete old

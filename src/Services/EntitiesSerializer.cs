@@ -273,6 +273,7 @@ namespace UiPath.Studio.Entities.Services
         /// </summary>
         public void Cleanup(IProject project)
         {
+            _entitiesPathService.Configure(project?.LocalDataDirectory);
             if (_entitiesPathService.IsLocal)
             {
                 return;
