@@ -17,17 +17,17 @@ namespace UiPath.Studio.Entities.Services
     public sealed class EntitiesInstaller : IEntitiesInstaller, IEntitiesRestoreService
     {
         private readonly IEntitiesSerializer _entitiesSerializer;
-        private readonly IEntitiesInstallerProjectService _entitiesProjecService;
+        private readonly IEntitiesInstallerProjectService _entitiesProjectService;
         private readonly IProjectReloader _projectReloader;
 
         public event AsyncEventHandler<IEntitiesInstallParams> NewEntityInstalled;
 
         public event AsyncEventHandler<string> ServiceDocumentUninstalled;
         
-        public EntitiesInstaller(IEntitiesSerializer entitiesSerializer, IEntitiesInstallerProjectService entitiesProjecService, IProjectReloader projectReloader)
+        public EntitiesInstaller(IEntitiesSerializer entitiesSerializer, IEntitiesInstallerProjectService entitiesProjectService, IProjectReloader projectReloader)
         {
             _entitiesSerializer = entitiesSerializer;
-            _entitiesProjecService = entitiesProjecService;
+            _entitiesProjectService = entitiesProjectService;
             _projectReloader = projectReloader;
         }
 
@@ -226,7 +226,7 @@ namespace UiPath.Studio.Entities.Services
 
             var projectInstallArgs = CreateProjectInstallArgs(installParams);
 
-            if (!await _entitiesProjecService.InstallAsync(projectInstallArgs, ct))
+            if (!await _entitiesProjectService.InstallAsync(projectInstallArgs, ct))
             {
                 return false;
             }
