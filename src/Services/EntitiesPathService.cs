@@ -188,9 +188,7 @@ namespace UiPath.Studio.Entities.Services
             // Only letters and digits are kept. For example, "ab-12/c" becomes "ab12c", so
             // references that differ only in punctuation share one folder. A null reference throws
             // here.
-            string folderName = new string(uniqueReference.Where(ch => char.IsLetterOrDigit(ch)).ToArray());
-
-            return folderName;
+            return new string(uniqueReference.Where(ch => char.IsLetterOrDigit(ch)).ToArray());
         }
 
         private static string GetFileName(string entitiesNamespace)

@@ -241,13 +241,12 @@ namespace UiPath.Studio.Entities.Services
                 return null;
             }
 
-            var fileName = _fileSystem.Path.GetFileName(assemblyPath);
-            fileName = _fileSystem.Path.Combine(project.Directory, fileName);
+            var targetPath = _fileSystem.Path.Combine(project.Directory, _fileSystem.Path.GetFileName(assemblyPath));
 
             // Overwrites any earlier copy in the project directory.
-            _fileSystem.File.Copy(assemblyPath, fileName, true);
+            _fileSystem.File.Copy(assemblyPath, targetPath, true);
 
-            return fileName;
+            return targetPath;
         }
 
         /// <summary>
@@ -261,8 +260,7 @@ namespace UiPath.Studio.Entities.Services
                 project.TargetFramework.GetTargetBinDirectory(_fileSystem),
                 assemblyName + ".dll");
 
-            var targetPath = _fileSystem.Path.GetFileName(sourcePath);
-            targetPath = _fileSystem.Path.Combine(project.Directory, targetPath);
+            var targetPath = _fileSystem.Path.Combine(project.Directory, _fileSystem.Path.GetFileName(sourcePath));
             _fileSystem.File.Copy(sourcePath, targetPath, true);
 
             return new[] { targetPath };
@@ -280,12 +278,12 @@ namespace UiPath.Studio.Entities.Services
             }
 
             var entityStoresList = project?.EntitiesStores ?? new List<ProjectEntitiesStoreData>();
-            foreach (var installParams in entityStoresList)
+            foreach (var store in entityStoresList)
             {
                 try
                 {
-                    var folderName = _entitiesPathService.GetTempAssemblyFolder(installParams.UniqueReference);
-                    if (_fileSystem.Directory.Exists(folderName))
+                    var tempAssemblyFolder = _entitiesPathService.GetTempAssemblyFolder(store.UniqueReference);
+                    if (_fileSystem.Directory.Exists(tempAssemblyFolder))
                     {
                         // Deletion runs in the background with up to 10 tries, 500 ms apart, so a
                         // locked folder can be retried without blocking the caller.
@@ -297,7 +295,7 @@ namespace UiPath.Studio.Entities.Services
                             const bool rethrow = true;
 
                             ExceptionMethods.ExecuteWithRetry(
-                                () => _fileSystem.TryDeleteFolder(folderName),
+                                () => _fileSystem.TryDeleteFolder(tempAssemblyFolder),
                                 numberOfTries, retryDelayInMs, ignoreExceptions, rethrow);
                         });
                     }
