@@ -9,8 +9,7 @@ namespace UiPath.Studio.Entities.Models
         /// </summary>
         public static string GetSearchableText(this Entity entity)
         {
-            string[] searchableText = { entity?.Name ?? string.Empty, entity?.DisplayName ?? string.Empty, entity?.Description ?? string.Empty };
-            return string.Join(" ", searchableText);
+            return string.Join(" ", entity?.Name ?? string.Empty, entity?.DisplayName ?? string.Empty, entity?.Description ?? string.Empty);
         }
     }
 }
